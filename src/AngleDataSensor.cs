@@ -73,7 +73,6 @@ namespace Tobii.EyeX.Components.Maverick
                 {
                     try
                     {
-                        // A false return without an exception retries at once with no sleep.
                         _angleMeasurerConnected = _angleMeasurer.Connect();
 
                         if (_angleMeasurerConnected)
@@ -90,8 +89,9 @@ namespace Tobii.EyeX.Components.Maverick
                         stateBuilder.Append("#" + attempt + " attempt to connect to angle measurer failed: " + e);
 
                         lastException = e;
-                        Thread.Sleep(timeOutMs);
                     }                    
+
+                    Thread.Sleep(timeOutMs);
                 }
 
                 // Throws only if some attempt threw; attempts that all return false end silently,
