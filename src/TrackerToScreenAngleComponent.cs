@@ -97,14 +97,14 @@ namespace Tobii.EyeX.Components.Maverick
         {
             evaluationError = null;
 
-            Common.PropertyBag.IPropertyBag machineInfo;
+            IPropertyBag machineInfo;
             // Without machine info the component is never eligible.
             if (!_stateComponentManager.TryGetStateValue(out machineInfo, "component.machineInfo"))
             {
                 return false;
             }
 
-            var current = machineInfo.GetValue<Common.PropertyBag.IPropertyBag>("Machine");
+            var current = machineInfo.GetValue<IPropertyBag>("Machine");
             var manufacturer = current.GetValue<string>("Manufacturer");
             var model = current.GetValue<string>("Model");
 
